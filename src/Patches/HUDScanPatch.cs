@@ -1,0 +1,34 @@
+using GuidedCompanyRadar.Radar;
+using HarmonyLib;
+
+namespace GuidedCompanyRadar.Patches
+{
+    /// <summary>
+    /// The scan button starts a pulse. The renderer has no Update of its own, so the HUD's frame
+    /// update drives its fade and toast.
+    /// </summary>
+    [HarmonyPatch(typeof(HUDManager))]
+    internal static class HUDScanPatch
+    {
+        [HarmonyPatch("PingScan_performed")]
+        [HarmonyPostfix]
+        private static void PingScanPostfix()
+        {
+            if (Configuration.EnableEntranceRadar.Value)
+            {
+                PulseTrailRenderer.GetOrCreate().TriggerPulse();
+            }
+        }
+
+        [HarmonyPatch("Update")]
+        [HarmonyPostfix]
+        private static void UpdatePostfix()
+        {
+            // No renderer exists while the radar is disabled and no scan has made one.
+            if (PulseTrailRenderer.Instance != null)
+            {
+                PulseTrailRenderer.Instance.Tick(GameNetworkManager.Instance != null ? GameNetworkManager.Instance.localPlayerController : null);
+            }
+        }
+    }
+}
