@@ -24,7 +24,7 @@ namespace GuidedCompanyRadar.Patches
         [HarmonyPostfix]
         private static void UpdatePostfix()
         {
-            // No renderer exists while the radar is disabled and no scan has made one.
+            // The plug-in makes the renderer only while the radar is enabled.
             if (PulseTrailRenderer.Instance != null)
             {
                 PulseTrailRenderer.Instance.Tick(GameNetworkManager.Instance != null ? GameNetworkManager.Instance.localPlayerController : null);
