@@ -93,6 +93,11 @@ namespace GuidedCompanyRadar.Tests
             Host.Frames(0.3f);
             Assert.False(Host.Pulsing);
             Assert.False(Host.MainLine.enabled);
+            // The toast outlasts the pulse: held for 3.2 s, then faded out.
+            CanvasGroup toast = Object.FindObjectsOfType<CanvasGroup>().Last();
+            Assert.Equal(1f, toast.alpha);
+            Host.Frames(1.5f);
+            Assert.Equal(0f, toast.alpha);
         }
 
         [Fact]

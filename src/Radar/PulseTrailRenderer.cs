@@ -428,7 +428,7 @@ namespace GuidedCompanyRadar.Radar
             Plugin.Log?.LogInfo($"[EntranceRadar] Safe Radar Pulse Active (Outside) | Main Door: {hasMainPath} ({mainDist:F0}m) | Reachable Fire Exits: {feCount}");
         }
 
-        public void StopPulse()
+        public void StopPulse(bool hideToast = true)
         {
             this.isPulsing = false;
             if (this.mainLineRenderer != null) this.mainLineRenderer.enabled = false;
@@ -440,9 +440,10 @@ namespace GuidedCompanyRadar.Radar
                 if (this.fireExitBeacons[i] != null) this.fireExitBeacons[i].SetActive(false);
             }
 
-            // Hiding sets the toast alpha to 0 at once. When the pulse ends, the toast disappears
-            // without its fade-out, even if its 3.2 s timer has time left.
-            this.HideBottomRightToast();
+            // Hiding sets the toast alpha to 0 at once, without its fade-out, even if its 3.2 s
+            // timer has time left.
+            if (hideToast)
+                this.HideBottomRightToast();
         }
 
         /// <summary>
@@ -631,7 +632,8 @@ namespace GuidedCompanyRadar.Radar
             float t = Time.time - this.pulseStartTime;
             if (t >= pulseDuration)
             {
-                this.StopPulse();
+                // The pulse ran its course, so the toast keeps its own hold and fade.
+                this.StopPulse(false);
                 return;
             }
 
