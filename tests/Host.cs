@@ -92,9 +92,9 @@ namespace GuidedCompanyRadar.Tests
         public static LineRenderer[] FireExitLines => UnityEngine.Object.FindObjectsOfType<LineRenderer>()
             .Where(line => line.enabled && line.name.StartsWith("GuidedCompany_FireExitLine")).ToArray();
 
-        // The newest, as a renderer made again leaves the beacons of the old one behind.
+        // The newest, as a renderer made again leaves the beacons and toast of the old one behind.
         public static SpriteRenderer Beacon(string name) => UnityEngine.Object.FindObjectsOfType<SpriteRenderer>().Last(beacon => beacon.name == name);
 
-        public static string Toast => UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>().First(text => text.name == "ToastBody").text;
+        public static string Toast => UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>().Last(text => text.name == "ToastBody").text;
     }
 }
