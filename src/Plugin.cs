@@ -5,7 +5,7 @@ using System;
 
 namespace GuidedCompanyRadar
 {
-    [BepInPlugin(PLUGIN_GUID, "GuidedCompanyRadar", PLUGIN_VERSION)]
+    [BepInPlugin(PLUGIN_GUID, PLUGIN_NAME, PLUGIN_VERSION)]
     public class Plugin : BaseUnityPlugin
     {
         public const string PLUGIN_GUID    = "com.veltabex.guidedcompanyradar";
@@ -41,7 +41,7 @@ namespace GuidedCompanyRadar
                     Radar.PulseTrailRenderer.GetOrCreate();
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 Log.LogError($"[EntranceRadar] Failed to initialize PulseTrailRenderer: {ex}");
             }
