@@ -57,8 +57,7 @@ namespace GuidedCompanyRadar
         {
             try
             {
-                var processor = HarmonyInstance.CreateClassProcessor(t);
-                processor.Patch();
+                HarmonyInstance.CreateClassProcessor(t).Patch();
             }
             catch (Exception ex)
             {

@@ -125,9 +125,7 @@ namespace GuidedCompanyRadar.Radar
         /// </summary>
         public static bool RefreshEntrances()
         {
-            DoorInfo main;
-            List<DoorInfo> fires;
-            return GetDoors(out main, out fires);
+            return GetDoors(out _, out _);
         }
 
         /// <summary>
@@ -349,8 +347,7 @@ namespace GuidedCompanyRadar.Radar
 
             var rect = new Rect(0, 0, size, size);
             // The pivot is at the centre, and 64 pixels per unit keeps the 1-unit size.
-            var sprite = Sprite.Create(tex, rect, new Vector2(0.5f, 0.5f), 64f);
-            return sprite;
+            return Sprite.Create(tex, rect, new Vector2(0.5f, 0.5f), 64f);
         }
     }
 }
